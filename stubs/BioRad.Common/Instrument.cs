@@ -97,7 +97,7 @@ namespace BioRad.PCR.Common.Runs
                 bool amplifies = sample.SampleType != PlateSetupConventions.SampleType.NegativeControl &&
                                  sample.SampleType != PlateSetupConventions.SampleType.Empty;
                 double background = 400 + 200 * random.NextDouble();
-                double midCycle = 15 + 15 * random.NextDouble();
+                double midCycle = 18 + 12 * random.NextDouble();
                 double plateau = amplifies ? 2000 + 2000 * random.NextDouble() : 0;
                 var values = new double[run.CycleCount];
                 for (int cycle = 0; cycle < values.Length; cycle++)
