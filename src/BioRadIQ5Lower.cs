@@ -26,7 +26,6 @@ using System.Windows;
 using System.Windows.Threading;
 using System.Linq;
 using System.Windows.Controls;
-using CalculationLib;
 
 namespace BioRadIQ5
 {
