@@ -66,13 +66,13 @@ namespace BioRadLoader.DataExchange.ExperimentData
                 var wells = readings.ToList();
                 var windows = wells.Select(o => settings != null && settings.IsAutoCalculateBaselineCycles == true
                     ? AutoBaselineCycles(o.Values) : Tuple.Create(results.BaselineStart, results.BaselineEnd)).ToList();
-                var backgrounds = wells.Select((o, i) => o.Values.Skip(windows[i].Item1 - 1).Take(windows[i].Item2 - windows[i].Item1 + 1).Average()).ToList();
+                var backgrounds = wells.Select((o, i) => InWindow(o.Values, windows[i]).Average()).ToList();
                 var subtracted = wells.Select((o, i) => o.Values.Select(v => v - backgrounds[i]).ToArray()).ToList();
 
                 double threshold;
                 if (settings != null && settings.IsAutoCalculateCt == true)
                 {
-                    var noise = subtracted.SelectMany((o, i) => o.Skip(windows[i].Item1 - 1).Take(windows[i].Item2 - windows[i].Item1 + 1)).ToList();
+                    var noise = subtracted.SelectMany((o, i) => InWindow(o, windows[i])).ToList();
                     threshold = 10 * Math.Sqrt(noise.Sum(v => v * v) / noise.Count);
                 }
                 else if (settings != null && settings.IsCalculateBackgroundThreasholdCt == true)
@@ -98,6 +98,12 @@ namespace BioRadLoader.DataExchange.ExperimentData
                 data.Fluors.Add(fluorData);
             }
             return data;
+        }
+
+        /// <summary>The readings of the baseline cycles, from the first to the last one-based cycle.</summary>
+        private static IEnumerable<double> InWindow(double[] values, Tuple<int, int> window)
+        {
+            return values.Skip(window.Item1 - 1).Take(window.Item2 - window.Item1 + 1);
         }
 
         /// <summary>One-based first and last baseline cycles: from cycle 2 to three cycles before the rise.</summary>
