@@ -505,6 +505,9 @@ namespace BioRadIQ5
 			}
 			catch (Exception ex)
 			{
+				// The domain of a loader that failed is unloaded, and the next use loads anew.
+				UnloadDriver();
+				driverLoader = null;
                 if (ex.Message == "USER NOT FOUND")
                 {
                     throw new DriverInitializationException(Properties.Resources.BioRadUserNotFoundErrorMessage,

@@ -47,7 +47,7 @@ namespace BioRadIQ5.Tests
         }
 
         [Fact]
-        public void PlateGeometryTakesTypedValuesAndPlateEnumsAndSkipsUnknownNames()
+        public void PlateGeometryTakesTypedValuesAndPlateEnumsAndSkipsUnknownNamesAndTypes()
         {
             var geometry = PlateSetupHelper.CreateConfiguredPlateGeometry();
             Assert.Equal(12, geometry.Columns);
@@ -55,6 +55,20 @@ namespace BioRadIQ5.Tests
             Assert.Equal(PlateSetupConventions.VesselTypes.Tubes, geometry.DefaultVesselType);
             Assert.Equal(PlateSetupConventions.WellSeals.Caps, geometry.DefaultWellSeal);
             Assert.Equal(32, geometry.ViewModeCellSize);
+
+            var parameters = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "plateSetupParameters.txt");
+            var shipped = File.ReadAllText(parameters);
+            try
+            {
+                File.WriteAllText(parameters, "MaxSampleVolume System.Double 50\nMinSampleVolume Double 10\nRows System.Int32 4\n");
+                geometry = PlateSetupHelper.CreateConfiguredPlateGeometry();
+                Assert.Equal(0, geometry.MinSampleVolume);
+                Assert.Equal(4, geometry.Rows);
+            }
+            finally
+            {
+                File.WriteAllText(parameters, shipped);
+            }
 
             var toUpdate = new PlateGeometry(false) { Rows = 2 };
             PlateSetupHelper.UpdateGeometryFromConfig(toUpdate);

@@ -174,10 +174,13 @@ namespace BioRadIQ5.BioRadHelpers
                 Setting[] values = (Setting[])Enum.GetValues(typeof(Setting));
                 // The lookup results are discarded. The lookups exist only to make the indexer
                 // throw ApplicationException for a Setting member missing from the file, which
-                // fails construction.
-                foreach (Setting applicationSetting in values)
+                // fails construction. With no table read, the original error is left to surface.
+                if (this.m_Settings != null)
                 {
-                    string settingValue = this[applicationSetting];
+                    foreach (Setting applicationSetting in values)
+                    {
+                        string settingValue = this[applicationSetting];
+                    }
                 }
             }
         }

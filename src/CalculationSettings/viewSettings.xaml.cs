@@ -153,11 +153,19 @@ namespace BioRadIQ5.CalculationSettings
 
         private void cbSetReactionEffThreasholdCt_Checked(object sender, RoutedEventArgs e)
         {
+            if (this.vm != null)
+            {
+                vm.Settings.IsCalculateReactionEffThreasholdCt = true;
+            }
             updateTextBoxesEnability();
         }
 
         private void cbSetReactionEffThreasholdCt_Unchecked(object sender, RoutedEventArgs e)
         {
+            if (this.vm != null)
+            {
+                vm.Settings.IsCalculateReactionEffThreasholdCt = false;
+            }
             updateTextBoxesEnability();
         }
     }

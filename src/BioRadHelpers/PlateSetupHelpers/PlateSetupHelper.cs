@@ -40,7 +40,7 @@ namespace BioRadIQ5.BioRadHelpers.PlateSetupHelpers
                     // 12.5 with that type gives 12.5 whatever the machine's decimal separator. For
                     // names it can't resolve, three plate enums are handled: PlateShape is parsed
                     // as an integer and cast, while WellSeals and VesselTypes are parsed by member
-                    // name, ignoring case.
+                    // name, ignoring case. A parameter of any other type is skipped.
                     var dataType = Type.GetType(setup.DataType);
                     if (dataType == null)
                     {
@@ -55,6 +55,8 @@ namespace BioRadIQ5.BioRadHelpers.PlateSetupHelpers
                             case "VesselTypes":
                                 value = (PlateSetupConventions.VesselTypes)Enum.Parse(typeof(PlateSetupConventions.VesselTypes), setup.Value, true);
                                 break;
+                            default:
+                                continue;
                         }
                     }
                     else
