@@ -726,7 +726,7 @@ namespace BioRadIQ5
 		{
 			try
 			{
-				var plateSetup = BioRadHelpers.BioRadFilePersistUtility.ReadPlateSetupFile(pathToFile);				
+				BioRadHelpers.BioRadFilePersistUtility.ReadPlateSetupFile(pathToFile);				
 			}
 			catch (Exception ex)
 			{

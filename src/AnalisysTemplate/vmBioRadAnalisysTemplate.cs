@@ -144,13 +144,13 @@ namespace BioRadIQ5.AnalisysTemplate
             try
             {
                 OpenFileDialog ofd = new OpenFileDialog();
-                ofd.Title = ("Выберите исходный файл");
+                ofd.Title = "Выберите исходный файл";
                 // Nothing is extracted unless both the source dialog and the destination dialog
                 // are confirmed. The two paths go to ExtractBioRadFile in that order.
                 if (ofd.ShowDialog().GetValueOrDefault())
                 {
                     SaveFileDialog sfd = new SaveFileDialog();
-                    sfd.Title = ("Сохранить файл как");
+                    sfd.Title = "Сохранить файл как";
                     if (sfd.ShowDialog().GetValueOrDefault())
                     {
                         BioRadIQ5Lower.ExtractBioRadFile(ofd.FileName, sfd.FileName);

@@ -44,21 +44,17 @@ namespace BioRadIQ5.BioRadHelpers
             // gets the loaded assembly. Two names map to the same assembly, and returning null for
             // any other name lets normal resolution continue.
             AssemblyName requestedAssembly = new AssemblyName(args.Name);
-            Assembly assembly;
             if (requestedAssembly.Name == "BioRad.Common")
             {
-                assembly = Assembly.GetAssembly(typeof(TemperatureTypeProxy));
-                return assembly;
+                return Assembly.GetAssembly(typeof(TemperatureTypeProxy));
             }
             else if (requestedAssembly.Name == "BioRad.Persistence.Versions")
             {
-                assembly = Assembly.GetAssembly(typeof (TemperatureTypeProxy));
-                return assembly;
+                return Assembly.GetAssembly(typeof(TemperatureTypeProxy));
             }
             else if (requestedAssembly.Name == "BioRad.Masks")
             {
-                assembly = Assembly.GetAssembly(typeof(BioRad.Masks.Mask));
-                return assembly;
+                return Assembly.GetAssembly(typeof(BioRad.Masks.Mask));
             }
             return null;
         }

@@ -132,7 +132,7 @@ namespace BioRadIQ5.CalculationSettings
             updateTextBoxesEnability();
         }
 
-        private void rSetBaselineCycles_Checked(object sender, RoutedEventArgs e)
+        private void rbSetBaselineCycles_Checked(object sender, RoutedEventArgs e)
         {
             if (this.vm != null)
             {

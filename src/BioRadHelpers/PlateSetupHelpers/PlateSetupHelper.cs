@@ -50,10 +50,10 @@ namespace BioRadIQ5.BioRadHelpers.PlateSetupHelpers
                                 value = (PlateSetupConventions.PlateShapes)Int32.Parse(setup.Value);
                                 break;
                             case "WellSeals":
-                                value = (PlateSetupConventions.WellSeals)Enum.Parse(typeof(PlateSetupConventions.WellSeals), setup.Value, true);
+                                value = Enum.Parse(typeof(PlateSetupConventions.WellSeals), setup.Value, true);
                                 break;
                             case "VesselTypes":
-                                value = (PlateSetupConventions.VesselTypes)Enum.Parse(typeof(PlateSetupConventions.VesselTypes), setup.Value, true);
+                                value = Enum.Parse(typeof(PlateSetupConventions.VesselTypes), setup.Value, true);
                                 break;
                             default:
                                 continue;
